@@ -207,15 +207,15 @@ namespace MelteVia
         private static EnvSetup envNormal (EnvSetup env){
             // Written as a float so that integer literals divided by it in the other methods give
             // fractions instead of integer division.
-            float colDivider = (float)255;
+            float colDivider = 255;
             // Only the morning, evening and night colours are set here, so the environment's own
             // day sun and fog colours stay as they were.
-            env.m_fogColorMorning = new Color( (float)(p_morningFogColor_Red.Value)/colDivider, (float)(p_morningFogColor_Green.Value)/colDivider, (float)(p_morningFogColor_Blue.Value)/colDivider, (float)(p_morningFogColor_Alpha.Value));
-            env.m_sunColorMorning = new Color( (float)(p_morningSunColor_Red.Value)/colDivider, (float)(p_morningSunColor_Green.Value)/colDivider, (float)(p_morningSunColor_Blue.Value)/colDivider, (float)(p_morningSunColor_Alpha.Value) );
-            env.m_fogColorEvening = new Color( (float)(p_eveningFogColor_Red.Value)/colDivider, (float)(p_eveningFogColor_Green.Value)/colDivider, (float)(p_eveningFogColor_Blue.Value)/colDivider, (float)(p_eveningFogColor_Alpha.Value) );
-            env.m_sunColorEvening = new Color( (float)(p_eveningSunColor_Red.Value)/colDivider, (float)(p_eveningSunColor_Green.Value)/colDivider, (float)(p_eveningSunColor_Blue.Value)/colDivider, (float)(p_eveningSunColor_Alpha.Value) );
-            env.m_fogColorNight = new Color( (float)(p_nightFogColor_Red.Value)/colDivider, (float)(p_nightFogColor_Green.Value)/colDivider, (float)(p_nightFogColor_Blue.Value)/colDivider, (float)(p_nightFogColor_Alpha.Value) );
-            env.m_sunColorNight = new Color( (float)(p_nightSunColor_Red.Value)/colDivider, (float)(p_nightSunColor_Green.Value)/colDivider, (float)(p_nightSunColor_Blue.Value)/colDivider, (float)(p_nightSunColor_Alpha.Value) );
+            env.m_fogColorMorning = new Color( p_morningFogColor_Red.Value/colDivider, p_morningFogColor_Green.Value/colDivider, p_morningFogColor_Blue.Value/colDivider, p_morningFogColor_Alpha.Value);
+            env.m_sunColorMorning = new Color( p_morningSunColor_Red.Value/colDivider, p_morningSunColor_Green.Value/colDivider, p_morningSunColor_Blue.Value/colDivider, p_morningSunColor_Alpha.Value );
+            env.m_fogColorEvening = new Color( p_eveningFogColor_Red.Value/colDivider, p_eveningFogColor_Green.Value/colDivider, p_eveningFogColor_Blue.Value/colDivider, p_eveningFogColor_Alpha.Value );
+            env.m_sunColorEvening = new Color( p_eveningSunColor_Red.Value/colDivider, p_eveningSunColor_Green.Value/colDivider, p_eveningSunColor_Blue.Value/colDivider, p_eveningSunColor_Alpha.Value );
+            env.m_fogColorNight = new Color( p_nightFogColor_Red.Value/colDivider, p_nightFogColor_Green.Value/colDivider, p_nightFogColor_Blue.Value/colDivider, p_nightFogColor_Alpha.Value );
+            env.m_sunColorNight = new Color( p_nightSunColor_Red.Value/colDivider, p_nightSunColor_Green.Value/colDivider, p_nightSunColor_Blue.Value/colDivider, p_nightSunColor_Alpha.Value );
             return env;
         }
         /// <summary>
@@ -223,7 +223,7 @@ namespace MelteVia
         /// hour and ignores the config.
         /// </summary>
         private static EnvSetup envCrypt (EnvSetup env){
-            float colDivider = (float)255;
+            float colDivider = 255;
             // 165/255 ≈ 0.647, 145/255 ≈ 0.569 and 10/255 ≈ 0.039, with full alpha.
             Color dullYellow = new Color( 165/colDivider, 145/colDivider, 10/colDivider, 1 );
             env.m_sunColorMorning = dullYellow;
@@ -243,7 +243,7 @@ namespace MelteVia
         /// which for Misty means the values just set by envNormal.
         /// </summary>
         private static EnvSetup envSwamp (EnvSetup env){
-            float colDivider = (float)255;
+            float colDivider = 255;
             // 80/255 ≈ 0.314, 40/255 ≈ 0.157 and 1/255 ≈ 0.004, with alpha 0.7.
             Color poisonBrown = new Color( 80/colDivider, 40/colDivider, 1/colDivider, 0.7f );
             env.m_fogColorMorning = poisonBrown;
